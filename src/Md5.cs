@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -21,9 +22,9 @@ namespace Jalsalix.Setup
 
             // Remove empty lines
             var lines = Regex.Split(text, "\r\n|\r|\n").Where(x => !string.IsNullOrEmpty(x)).ToList();
-            if (lines.First().StartsWith(";") && System.Version.TryParse(lines.First().Substring(1), out this._version))
+            if (lines.Any() && lines.First().StartsWith(";") && System.Version.TryParse(lines.First().Substring(1), out this._version))
             {
-                NewVersion = new System.Version(this._version.Major, this._version.Minor, this._version.Build).ToString();
+                NewVersion = new System.Version(this._version.Major, this._version.Minor, Math.Max(this._version.Build, 0)).ToString();
                 RaisePropertyChangedEvent("NewVersion");
             }
         }
@@ -36,8 +37,8 @@ namespace Jalsalix.Setup
             byte[] retVal = null;
             using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                retVal = md5.ComputeHash(file);
+                using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+                    retVal = md5.ComputeHash(file);
             }
 
             StringBuilder sb = new StringBuilder();

@@ -13,9 +13,12 @@ namespace Jalsalix.Setup.Tests
             File.WriteAllText(withVersion, "\r\n;1.2.3.4\r\nabc def *jalsalix.exe\r\n");
             var without = Path.Combine(folder, "without.md5");
             File.WriteAllText(without, "abc def *jalsalix.exe\n;1.2.3.4\n");
+            var twoParts = Path.Combine(folder, "two.md5");
+            File.WriteAllText(twoParts, ";1.2\nabc def *jalsalix.exe\n");
 
             Assert.Equal("1.2.3", new Md5(withVersion).NewVersion);
             Assert.Null(new Md5(without).NewVersion);
+            Assert.Equal("1.2.0", new Md5(twoParts).NewVersion);
         }
 
         [Fact]
