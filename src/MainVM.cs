@@ -197,6 +197,7 @@ namespace Jalsalix.Setup
                 TargetSet = "program.test";
             IsTest = TargetSet == "program.test";
 
+            Md5 = null;
             downloader = new Downloader(this, TargetSet);
             if (Md5 != null)
             {
@@ -276,7 +277,7 @@ namespace Jalsalix.Setup
                     string newfilename = Path.Combine(TelepitoMappa, Path.GetFileName(Setup.Md5.FileName));
                     if (File.Exists(newfilename))
                         File.Delete(newfilename);
-                    File.Move(Md5.FilePath, newfilename);
+                    File.Copy(Md5.FilePath, newfilename);
 
                     UpdaterLocalFn = downloader.DownloadSync(updaterExeFn, TelepitoMappa);
                     if (string.IsNullOrEmpty(UpdaterLocalFn))
@@ -289,8 +290,8 @@ namespace Jalsalix.Setup
                     {
                         Process.Start(UpdaterLocalFn,
                             "/target " + TargetSet + " " +
-                            "/basefolder " + Zenverel + " " +
-                            "/dbfolder " + Db +
+                            "/basefolder " + Quote(Zenverel) + " " +
+                            "/dbfolder " + Quote(Db) +
                             " /initialize /silent").WaitForExit();
                         // move updater to the new dir
                         var dest = Path.Combine(Zenverel, updaterExeFn);
@@ -344,12 +345,24 @@ namespace Jalsalix.Setup
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Telepítés sikertelen! További információ a " + Logger.LogFile + " fájlban", TitleBase, MessageBoxButton.OK,
+                    MessageBoxImage.Hand);
+                Logger.Write(ex);
+            }
             finally
             {
                 IsIdle = true;
                 IsRunning = false;
                 Cursor = Cursors.Arrow;
             }
+        }
+
+        // In quotes; backslashes before the closing quote are doubled, so they stay in the argument.
+        private static string Quote(string path)
+        {
+            return "\"" + path + new string('\\', path.Length - path.TrimEnd('\\').Length) + "\"";
         }
 
         public RelayCommand<Window> ExitCommand { get; }
@@ -374,7 +387,7 @@ namespace Jalsalix.Setup
                     if (Directory.Exists(testfolder))
                     {
                         string dbfolder = GetExistingDbFolder(testfolder);
-                        if (dbfolder != null && Directory.GetDirectories(dbfolder).Count() > 0)
+                        if (dbfolder != null && Directory.Exists(dbfolder) && Directory.GetDirectories(dbfolder).Count() > 0)
                         {
                             ret = testfolder;
                             break;
@@ -403,7 +416,7 @@ namespace Jalsalix.Setup
                     if (string.IsNullOrEmpty(ret))
                         return basefolder;
                     string dbfolder = GetExistingDbFolder(basefolder);
-                    if (dbfolder == null || Directory.GetDirectories(dbfolder).Count() == 0)
+                    if (dbfolder == null || !Directory.Exists(dbfolder) || Directory.GetDirectories(dbfolder).Count() == 0)
                         try
                         {
                             Directory.Move(basefolder, basefolder + "_" + DateTime.Now.ToString("yyyyMMddHHmmss"));
