@@ -18,7 +18,8 @@ namespace Jalsalix.Setup
         {
             string enumString = parameter as string;
             bool result = (bool)value;
-            if ((enumString == null) || !result)
+            if (!result) return Binding.DoNothing;
+            if (enumString == null)
             {
                 try
                 {
