@@ -25,7 +25,7 @@ namespace Jalsalix.Setup
         public string SubUriString { get; }
         public string UriFolderString { get; }
         public bool HasNetworkAccess { get; private set; }
-        private string FileUriString(string filename) => BaseUriString + "/" + SubUriString + "/" + filename;
+        private string FileUriString(string filename) => BaseUriString + SubUriString + "/" + filename;
         public string FileDownloadPath(string filename) => Path.Combine(mainVM.TelepitoMappa, filename);
         
         /// <summary>

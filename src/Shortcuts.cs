@@ -34,7 +34,7 @@ namespace Jalsalix.Setup
                     "Dim strDesktop",
                     "strDesktop = WshShell.SpecialFolders(\"Desktop\")",
                     "Dim oMyShortcut",
-                    "Set oMyShortcut = WshShell.CreateShortcut(strDesktop + \"\\Jalsalix.lnk\")",
+                    "Set oMyShortcut = WshShell.CreateShortcut(strDesktop + \"\\" + VbsEscape(shortcutName) + ".lnk\")",
                     "OMyShortcut.TargetPath = \"" + VbsEscape(targetPath) + "\"",
                     "OMyShortcut.IconLocation = \"" + VbsEscape(targetPath) + "\"",
                     "OMyShortcut.Description = \"" + VbsEscape(description) + "\"",
