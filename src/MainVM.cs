@@ -201,7 +201,7 @@ namespace Jalsalix.Setup
             downloader = new Downloader(this, TargetSet);
             if (Md5 != null)
             {
-                NewVersion = Md5?.NewVersion;
+                NewVersion = Md5.NewVersion;
             }
             else
             {
@@ -224,13 +224,13 @@ namespace Jalsalix.Setup
             get { return this._localVersionInfo; }
             set { this._localVersionInfo = value; RaisePropertyChangedEvent("LocalVersionInfo"); }
         }
-        private string _netVersion;
+        private string _newVersion;
         public string NewVersion
         {
-            get { return this._netVersion; }
+            get { return this._newVersion; }
             set
             {
-                this._netVersion = value;
+                this._newVersion = value;
                 RaisePropertyChangedEvent("NewVersion");
                 RaisePropertyChangedEvent("CanRun"); RaisePropertyChangedEvent("IsBackVersion"); RaisePropertyChangedEvent("IsActualVersion");
             }
