@@ -50,7 +50,7 @@ namespace Jalsalix.Setup
                 streamwriter.Write(text);
             }
 
-            Process.Start(Path.Combine(new string[] { vbscriptfile }));
+            Process.Start(vbscriptfile);
         }
 
         private static string VbsEscape(string value)
