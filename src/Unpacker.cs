@@ -18,7 +18,7 @@ namespace Jalsalix.Setup
                 using (Stream inStream = new FileStream(packedFileName, FileMode.Open, FileAccess.Read))
                 {
                     byte[] properties = new byte[5];
-                    if (inStream.Read(properties, 0, 5) != 5) return false;
+                    if (inStream.Read(properties, 0, properties.Length) != properties.Length) return false;
 
                     using (Stream outStream = new FileStream(unpackedFileName, FileMode.Create, FileAccess.Write))
                     {
@@ -31,7 +31,7 @@ namespace Jalsalix.Setup
                             var v = inStream.ReadByte();
                             if (v < 0)
                                 throw new Exception("Can't Read 1");
-                            outSize |= ((long)(byte)v) << (8 * i);
+                            outSize |= ((long)v) << (8 * i);
                         }
                         long compressedSize = inStream.Length - inStream.Position;
                         decoder.Code(inStream, outStream, compressedSize, outSize, null);
@@ -47,7 +47,7 @@ namespace Jalsalix.Setup
                 {
                     if (File.Exists(unpackedFileName)) File.Delete(unpackedFileName);
                 }
-                catch {; }
+                catch { }
             }
             return false;
         }
